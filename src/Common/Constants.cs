@@ -15,7 +15,7 @@ namespace ObnoLin.Common
         {
             get
             {
-                return "https://app.bonus-portal.example/";
+                return System.Environment.GetEnvironmentVariable("OBNOLIN_BASE_URL") ?? "https://app.bonus-portal.example/";
             }
         }
 
@@ -27,7 +27,7 @@ namespace ObnoLin.Common
         /// The search term is appended directly after "search=", so callers must escape it first.
         /// </summary>
         public static readonly string SearchUrl = $"{BaseUrl}api/Search?search=";
-        public static readonly string NewsAPI = "https://api.music-news.example/graphql";
+        public static readonly string NewsAPI = System.Environment.GetEnvironmentVariable("OBNOLIN_NEWS_API") ?? "https://api.music-news.example/graphql";
 
         public enum Environment
         {

@@ -5,7 +5,8 @@ using Xamarin.Forms;
 namespace ObnoLin.Common
 {
     /// <summary>
-    /// Navigation hooks; NavContentView gives each a do-nothing default.
+    /// Navigation hooks; NavContentView gives each a do-nothing default. Page lifecycle hooks,
+    /// each with a sync and an async form; param carries data handed over on navigation.
     /// </summary>
     public interface INavAware
     {
@@ -17,6 +18,10 @@ namespace ObnoLin.Common
         void DidAppear();
         void DidDisappear();
 
+        /// <summary>
+        /// Returns true when the back press was handled and the default back navigation should not
+        /// run.
+        /// </summary>
         bool HandleBackPress();
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using ObnoLin.Models;
 using ObnoLin.Services.AudioService;
-using ObnoLin.Services.NavigationService;
+using ObnoLin.Services;
 using ObnoLin.ViewModels;
 using GalaSoft.MvvmLight.Ioc;
 using Xamarin.Forms;

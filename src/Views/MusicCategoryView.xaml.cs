@@ -1,6 +1,6 @@
 using ObnoLin.Services;
 using ObnoLin.Services.AudioFileService;
-using ObnoLin.TrackPlayer.Service;
+using ObnoLin.Services.AudioService;
 using ObnoLin.Utility;
 using ObnoLin.ViewModels;
 using GalaSoft.MvvmLight.Command;

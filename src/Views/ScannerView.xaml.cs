@@ -100,7 +100,7 @@ namespace ObnoLin.Views
 
 			var status = perm.HasPermission(PermissionType.Camera);
 
-			if (status == PermissionStatus.Granted)
+			if (status == Permission.Accepted)
 				return true;
 
 
@@ -181,7 +181,7 @@ namespace ObnoLin.Views
 
 			var readCode = new QRCode(result.Text);
 
-			if (readCode.Type != CodeType.Invalid)
+			if (readCode.Type != CodeType.Unknown)
 			{
 				// Analysis stays off until a dialog's OK or ActivateScanner turns it back on, so
 				// one code is not read again and again while its dialog is open.

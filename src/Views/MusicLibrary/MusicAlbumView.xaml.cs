@@ -1,5 +1,5 @@
 using ObnoLin.Services;
-using ObnoLin.Services.MusicData;
+using ObnoLin.Services.AudioFileService;
 using ObnoLin.Utility;
 using System;
 using Xamarin.Forms;
@@ -37,7 +37,7 @@ namespace ObnoLin.Views.MusicLibrary {
 
       // Tuple order is filter, album name, then this view's type.
       await NavigationService.Current.PushView(typeof(MusicLibraryTrackView), 
-                                               new Tuple<AudioFileService.AudioFilter, string, Type>(AudioFileService.AudioFilter.Album, album.Name, this.GetType()));
+                                               new Tuple<AudioFilter, string, Type>(AudioFilter.Album, album.Name, this.GetType()));
     }
   }
 }

@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObnoLin.Services;
-using ObnoLin.ViewModel;
+using ObnoLin.ViewModels;
 
 using ObnoLin.Controls;
 
