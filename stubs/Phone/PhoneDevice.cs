@@ -204,8 +204,12 @@ namespace Phone
             var page = ShownPage;
             if (page == null)
                 return;
-            if (page.Bounds.Width <= 0)
+            // What renderers do for each new element: it is on the platform now and gets laid out.
+            if (EnablePlatform(page) || page.Bounds.Width <= 0)
+            {
                 page.Layout(ScreenSize);
+                page.ForceLayout();
+            }
             foreach (var image in Visible(page).OfType<Image>())
                 LoadImage(image);
             if (output != null)
@@ -241,6 +245,19 @@ namespace Phone
                 }
                 controller.SetIsLoading(false);
             });
+        }
+
+        static bool EnablePlatform(Element element)
+        {
+            var changed = false;
+            if (element is VisualElement visual && !visual.IsPlatformEnabled)
+            {
+                visual.IsPlatformEnabled = true;
+                changed = true;
+            }
+            foreach (var child in Children(element))
+                changed |= EnablePlatform(child);
+            return changed;
         }
 
         IEnumerable<Element> Visible(Element element)

@@ -168,7 +168,7 @@ namespace Plugin.MediaManager
     public class MediaManager : IAudioPlayer, IMediaExtractor
     {
         static readonly HttpClient http = new HttpClient();
-        readonly SynchronizationContext context;
+        SynchronizationContext context;
         readonly Timer timer;
         DateTime startedAt;
         TimeSpan position;
@@ -193,8 +193,10 @@ namespace Plugin.MediaManager
 
         public Task Play(string url) => Play(new[] { new MediaFile(url) }, 0);
 
+        /// <summary>The events then go to the thread that started playing.</summary>
         public async Task Play(IEnumerable<IMediaFile> files, int index)
         {
+            context = SynchronizationContext.Current ?? context;
             MediaQueue.Set(files, index);
             await Start();
         }
