@@ -14,7 +14,7 @@ namespace ObnoLin.Headless
     public static class Program
     {
         public static string DataFolder =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ObnoLin");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ObnoLin");
 
         public static PhoneDevice Start(string[] args, TextWriter output = null)
         {

@@ -384,7 +384,7 @@ namespace Phone
                 case Image image:
                     return image.Source == null ? null : $"({ImageName(image.Source)})";
                 case ZXingScannerView scanner:
-                    return scanner.IsScanning ? "(camera)" : "(camera off)";
+                    return scanner.IsScanning && scanner.IsAnalyzing ? "(camera)" : "(camera waits)";
                 case ActivityIndicator busy:
                     return busy.IsRunning ? "(busy)" : null;
                 case Slider slider:
@@ -404,9 +404,7 @@ namespace Phone
                 case FileImageSource file:
                     return Path.GetFileNameWithoutExtension(file.File);
                 case StreamImageSource stream:
-                    var closure = stream.Stream?.Target;
-                    var name = closure?.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                        .Select(f => f.GetValue(closure)).OfType<string>().FirstOrDefault();
+                    var name = NameIn(stream.Stream?.Target, 3);
                     if (name == null)
                         return "picture";
                     var parts = name.Split('.');
@@ -414,6 +412,15 @@ namespace Phone
                 default:
                     return "image";
             }
+        }
+
+        /// <summary>The resource name that the stream's closure holds, or a closure it holds.</summary>
+        static string NameIn(object closure, int depth)
+        {
+            if (closure == null || depth == 0)
+                return null;
+            var values = closure.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Select(f => f.GetValue(closure)).ToList();
+            return values.OfType<string>().FirstOrDefault() ?? values.OfType<Delegate>().Select(d => NameIn(d.Target, depth - 1)).FirstOrDefault(n => n != null);
         }
 
         static Action TapOf(Element element)

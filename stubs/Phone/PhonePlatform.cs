@@ -142,7 +142,7 @@ namespace Phone
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage on this phone");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new PhoneStorage(Path.Combine(Path.GetDirectoryName(PhoneProperties.File), "Cache"));
 
         public void OpenUriAction(Uri uri) => openUri(uri);
 
@@ -168,6 +168,34 @@ namespace Phone
             var lines = double.IsInfinity(widthConstraint) || widthConstraint <= 0 ? 1 : Math.Ceiling(width / widthConstraint);
             return new SizeRequest(new Size(Math.Min(width, double.IsInfinity(widthConstraint) ? width : widthConstraint), 20 * lines));
         }
+    }
+
+    /// <summary>The app's own storage, a folder in its data folder.</summary>
+    class PhoneStorage : IIsolatedStorageFile
+    {
+        readonly string root;
+
+        public PhoneStorage(string root)
+        {
+            this.root = root;
+            Directory.CreateDirectory(root);
+        }
+
+        string Full(string path) => Path.Combine(root, path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     class PhoneResources : ISystemResourcesProvider

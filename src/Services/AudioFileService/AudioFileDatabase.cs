@@ -16,7 +16,7 @@ namespace ObnoLin.Services.AudioFileService
     {
         static SQLiteConnection Open()
         {
-            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ObnoLin");
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ObnoLin");
             Directory.CreateDirectory(folder);
             var connection = new SQLiteConnection(DependencyService.Get<ISQLiteService>().GetSQLitePlatform(), Path.Combine(folder, "audiofiles.db3"));
             connection.CreateTable<AudioFileInfo>();
