@@ -63,29 +63,29 @@ namespace BonusPortal
             app.MapGet("/qr/check/{serial}", (HttpRequest r, string serial) =>
                 Calendar(serial, r.Query["code"]) is JsonNode calendar
                     ? Results.Json(new { imageUrl = Image(r, (string)calendar["image"]) })
-                    : Results.StatusCode(403));
+                    : Refused);
 
             app.MapGet("/qr/{serial}", (HttpRequest r, string serial) =>
             {
                 if (Calendar(serial, r.Query["code"]) == null)
-                    return Results.StatusCode(403);
+                    return Refused;
                 var door = Door(r.Query["itemCode"]);
-                return door == null ? Results.NotFound() : Results.Json(Product(r, serial, door));
+                return door == null ? NotFound : Results.Json(Product(r, serial, door));
             });
 
             app.MapGet("/api/Bonus/{serial}", (HttpRequest r, string serial) =>
             {
                 if (Calendar(serial, r.Query["code"]) == null)
-                    return Results.StatusCode(403);
+                    return Refused;
                 var door = Door(r.Query["itemCode"]);
                 var song = Song(r.Query["orderCode"]);
                 if (door == null || song == null)
-                    return Results.NotFound();
+                    return NotFound;
                 var taken = DoorSongs(serial, door);
                 var max = (int?)door["bonusMaxCount"] ?? 0;
                 var id = (string)song["bonusId"];
                 if (!taken.Contains(id) && taken.Count >= max)
-                    return Results.StatusCode(403);
+                    return Refused;
                 return Results.Json(new
                 {
                     bonusesLeft = max - taken.Count - (taken.Contains(id) ? 0 : 1),
@@ -97,7 +97,7 @@ namespace BonusPortal
             app.MapGet("/api/Bonus/complete/{serial}", (HttpRequest r, string serial) =>
             {
                 if (Calendar(serial, r.Query["code"]) == null)
-                    return Results.StatusCode(403);
+                    return Refused;
                 var door = Door(r.Query["itemCode"]);
                 var song = Song(r.Query["orderCode"]);
                 if (door != null && song != null && string.Equals(r.Query["success"], "True", StringComparison.OrdinalIgnoreCase))
@@ -122,7 +122,7 @@ namespace BonusPortal
             app.MapMethods("/files/{name}.mp3", new[] { "GET", "HEAD" }, (string name) =>
             {
                 var song = Song(name.Replace("-preview", ""));
-                return song == null ? Results.NotFound() : Results.File(Mp3(song, name.EndsWith("-preview") ? 2 : 3), "audio/mpeg");
+                return song == null ? NotFound : Results.File(Mp3(song, name.EndsWith("-preview") ? 2 : 3), "audio/mpeg");
             });
 
             app.MapMethods("/images/{name}.png", new[] { "GET", "HEAD" }, (string name) => Results.File(Png, "image/png"));
@@ -160,6 +160,11 @@ namespace BonusPortal
                 });
             });
         }
+
+        /// <summary>Refusals come with a short text, as error pages do.</summary>
+        static IResult Refused => Results.Text("forbidden", statusCode: 403);
+
+        static IResult NotFound => Results.Text("not found", statusCode: 404);
 
         object Product(HttpRequest r, string serial, JsonNode door)
         {

@@ -297,7 +297,8 @@ namespace Phone
             return string.Join("", lines.Select(l => l + "\n"));
         }
 
-        void RenderElement(Element element, List<string> lines, int depth)
+        /// <summary>An icon without text of its own is named with the row it stands in.</summary>
+        void RenderElement(Element element, List<string> lines, int depth, string row = null)
         {
             if (element is VisualElement v && (!v.IsVisible || v.Opacity <= 0))
                 return;
@@ -308,6 +309,8 @@ namespace Phone
             if (tap != null)
             {
                 var text = TextOf(element);
+                if (row != null && text.StartsWith("("))
+                    text += " " + row;
                 targets.Add((text, tap));
                 lines.Add($"{indent}[{targets.Count}] {text}{dim}");
                 foreach (var child in Children(element))
@@ -336,7 +339,7 @@ namespace Phone
                     else
                     {
                         lines.Add($"{indent}- row");
-                        RenderElement(cell.View, lines, depth + 1);
+                        RenderElement(cell.View, lines, depth + 1, TextOf(cell.View));
                     }
                 }
                 if (list.FooterElement != null)
@@ -348,7 +351,7 @@ namespace Phone
             if (own != null)
                 lines.Add($"{indent}{own}{dim}");
             foreach (var child in Children(element))
-                RenderElement(child, lines, depth);
+                RenderElement(child, lines, depth, row);
         }
 
         /// <summary>Inside a tappable thing only the tappable things within get lines of their own.</summary>

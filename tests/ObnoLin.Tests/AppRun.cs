@@ -16,21 +16,26 @@ namespace ObnoLin.Tests
     /// </summary>
     public sealed class AppRun : IDisposable
     {
-        static string baseUrl;
+        static readonly int port = FreePort();
 
-        public static string BaseUrl
+        /// <summary>Each run has a server of its own, always on this port, where the app looks.</summary>
+        public static readonly string BaseUrl = $"http://127.0.0.1:{port}/";
+
+        readonly Microsoft.AspNetCore.Builder.WebApplication server;
+
+        static AppRun()
         {
-            get
-            {
-                if (baseUrl == null)
-                {
-                    var server = BonusPortal.Portal.Start(0).GetAwaiter().GetResult();
-                    baseUrl = BonusPortal.Portal.Url(server);
-                    Environment.SetEnvironmentVariable("OBNOLIN_BASE_URL", baseUrl);
-                    Environment.SetEnvironmentVariable("OBNOLIN_NEWS_API", baseUrl + "graphql");
-                }
-                return baseUrl;
-            }
+            Environment.SetEnvironmentVariable("OBNOLIN_BASE_URL", BaseUrl);
+            Environment.SetEnvironmentVariable("OBNOLIN_NEWS_API", BaseUrl + "graphql");
+        }
+
+        static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var free = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return free;
         }
 
         readonly string home = Path.Combine(Path.GetTempPath(), "obnolin-test-" + Guid.NewGuid().ToString("N"));
@@ -39,7 +44,8 @@ namespace ObnoLin.Tests
         {
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
-            _ = BaseUrl;
+            // Off the phone's main thread, which nobody runs while the server starts or stops.
+            server = System.Threading.Tasks.Task.Run(() => BonusPortal.Portal.Start(port)).GetAwaiter().GetResult();
             Start(args);
         }
 
@@ -55,6 +61,7 @@ namespace ObnoLin.Tests
             SimpleIoc.Default.Reset();
             typeof(Plugin.MediaManager.CrossMediaManager).GetField("current", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             Phone = Headless.Program.Start(args);
+            See("EINSTELLUNGEN");
         }
 
         public void Restart(params string[] args)
@@ -66,6 +73,11 @@ namespace ObnoLin.Tests
         public void See(string text, int seconds = 10)
         {
             Assert.True(Phone.WaitFor(text, seconds), $"\"{text}\" not on the screen:\n{Screen}");
+        }
+
+        public void Gone(string text, int seconds = 10)
+        {
+            Assert.True(Phone.RunUntil(() => !Screen.Contains(text), TimeSpan.FromSeconds(seconds)), $"\"{text}\" stays on the screen:\n{Screen}");
         }
 
         /// <summary>Holds the code before the camera once it reads again.</summary>
@@ -86,6 +98,7 @@ namespace ObnoLin.Tests
         public void Dispose()
         {
             Phone.RunUntilIdle(100);
+            System.Threading.Tasks.Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
             Assert.Empty(Phone.Crashes);
         }
     }
