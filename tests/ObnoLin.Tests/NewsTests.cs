@@ -15,8 +15,8 @@ namespace ObnoLin.Tests
                 run.See("Mehr laden...");
                 Assert.Equal(17, Items(run));
                 run.Do("tap Mehr laden...");
-                run.Gone("Mehr laden...");
-                Assert.Equal(22, Items(run));
+                Assert.True(run.Phone.RunUntil(() => Items(run) == 22, System.TimeSpan.FromSeconds(10)), run.Screen);
+                Assert.DoesNotContain("Mehr laden...", run.Screen);
 
                 run.Do("tap Kai Winter: Weihnachtssingle");
                 run.See("23.11.2026");
