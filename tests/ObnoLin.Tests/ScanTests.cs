@@ -53,7 +53,9 @@ namespace ObnoLin.Tests
                 run.See("Du hast den News-Feed \"Rock\" freigeschaltet");
                 run.Do("tap OK");
                 run.See("Eisenherz rocken den Advent");
-                Assert.Contains("POP", run.Screen);
+                run.Do("tap POP");
+                run.See("Kai Winter: Weihnachtssingle");
+                Assert.DoesNotContain("Eisenherz", run.Screen);
                 Assert.DoesNotContain("(dim)", run.Line("] NEWS"));
             }
         }

@@ -89,8 +89,9 @@ namespace ObnoLin.Tests
             using (var run = AtDoor("T01"))
             {
                 run.Do("tap ico_download_button_music Schneeflockenwalzer");
-                run.See("1/2");
+                run.See("war erfolgreich");
                 run.Gone("war erfolgreich");
+                Assert.Contains("1/2", run.Screen);
                 run.Do("type Nordwind");
                 run.See("Nordwind");
                 run.Do("tap ico_download_button_music Nordwind");
