@@ -30,10 +30,12 @@ namespace ObnoLin.Headless
             Console.WriteLine("tap X | type TEXT | back | scan TEXT | quit");
 
             var lines = new BlockingCollection<string>();
+            // Read from the raw input: Console.ReadLine would hold the console while output waits.
+            var input = new StreamReader(Console.OpenStandardInput());
             new Thread(() =>
             {
                 string line;
-                while ((line = Console.ReadLine()) != null)
+                while ((line = input.ReadLine()) != null)
                 {
                     lines.Add(line);
                     phone.MainThread.Enqueue(() => { });
