@@ -60,8 +60,9 @@ namespace ObnoLin.Controls
                     // bar.
                     firstColumn.Width = new GridLength(0, GridUnitType.Absolute);
                     firstButton.IsVisible = false;
-                    // Runs on every check that finds no music, so repeated calls before files
-                    // arrive can add the handler more than once.
+                    // Runs on every check that finds no music, so the handler is taken off before
+                    // it is added again and stays subscribed once.
+                    asvc.FilesChanged -= UpdateTabs;
                     asvc.FilesChanged += UpdateTabs;
                 }
             });

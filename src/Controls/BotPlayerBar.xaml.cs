@@ -30,7 +30,7 @@ namespace ObnoLin.Controls
             asvc = SimpleIoc.Default.GetInstance<IAudioService>();
 
             // The media manager is shared by the whole app, so these subscriptions hold this bar
-            // alive until the finalizer runs.
+            // alive until Detach takes them off.
             CrossMediaManager.Current.StatusChanged += Media_StatusChanged;
             CrossMediaManager.Current.MediaFileChanged += Media_MediaFileChanged;
             CrossMediaManager.Current.PlayingChanged += Media_PlayingChanged;
@@ -43,6 +43,31 @@ namespace ObnoLin.Controls
             CrossMediaManager.Current.MediaFileChanged -= Media_MediaFileChanged;
             CrossMediaManager.Current.PlayingChanged -= Media_PlayingChanged;
             CrossMediaManager.Current.MediaQueue.QueueMediaChanged -= MediaQueue_QueueMediaChanged;
+        }
+
+        /// <summary>
+        /// Called when the page that holds the bar disappears, so a discarded page's bar is not
+        /// kept alive by the media manager; Attach subscribes again when it reappears.
+        /// </summary>
+        public void Detach()
+        {
+            CrossMediaManager.Current.StatusChanged -= Media_StatusChanged;
+            CrossMediaManager.Current.MediaFileChanged -= Media_MediaFileChanged;
+            CrossMediaManager.Current.PlayingChanged -= Media_PlayingChanged;
+            CrossMediaManager.Current.MediaQueue.QueueMediaChanged -= MediaQueue_QueueMediaChanged;
+        }
+
+        /// <summary>
+        /// Subscribes once, however often it is called, and syncs the bar with what played meanwhile.
+        /// </summary>
+        public void Attach()
+        {
+            Detach();
+            CrossMediaManager.Current.StatusChanged += Media_StatusChanged;
+            CrossMediaManager.Current.MediaFileChanged += Media_MediaFileChanged;
+            CrossMediaManager.Current.PlayingChanged += Media_PlayingChanged;
+            CrossMediaManager.Current.MediaQueue.QueueMediaChanged += MediaQueue_QueueMediaChanged;
+            Load();
         }
 
         /// <summary>

@@ -23,7 +23,9 @@ namespace ObnoLin.Controls
                 typeof(bool),
                 typeof(PlaybackButton),
                 false,
-                BindingMode.OneWay);
+                BindingMode.OneWay,
+                null,
+                IsPlaying_PropertyChanged);
 
         ImageSource miniPlayImage;
         ImageSource miniPauseImage;

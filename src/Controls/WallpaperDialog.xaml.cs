@@ -92,6 +92,7 @@ namespace ObnoLin.Controls
             }
             catch (Exception)
             {
+                (Application.Current.MainPage as NavPage)?.ShowDialogView(new SimpleDialog("Beim speichern ist ein Fehler aufgetreten!", null));
             }
         }
     }

@@ -117,6 +117,18 @@ namespace ObnoLin.Pages
 			await tcs.Task;
 		}
 
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			miniplayer.Attach();
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			miniplayer.Detach();
+		}
+
 		protected override bool OnBackButtonPressed()
 		{
 			// While a dialog is open, the back press closes it and is consumed.

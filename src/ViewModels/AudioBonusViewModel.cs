@@ -99,8 +99,12 @@ namespace ObnoLin.ViewModels
             UpdateRemainingBonusesText();
 
             // Media events are subscribed only after Product is assigned, because the handlers
-            // read Product.Bonuses.
+            // read Product.Bonuses. The view model is shared, so the handlers of an earlier Load
+            // are taken off first.
             UpdatePlayingState();
+            CrossMediaManager.Current.MediaFileChanged -= MediaManager_MediaFileChanged;
+            CrossMediaManager.Current.StatusChanged -= MediaManager_StatusChanged;
+            CrossMediaManager.Current.PlayingChanged -= MediaManager_PlayingChanged;
             CrossMediaManager.Current.MediaFileChanged += MediaManager_MediaFileChanged;
             CrossMediaManager.Current.StatusChanged += MediaManager_StatusChanged;
             CrossMediaManager.Current.PlayingChanged += MediaManager_PlayingChanged;
@@ -167,11 +171,11 @@ namespace ObnoLin.ViewModels
             // or by the progress callback once it reports isDone.
             if (!IsDownloading)
             {
-                IsDownloading = true;
                 // Playback is stopped so a preview does not keep playing during the download.
                 CrossMediaManager.Current.Stop();
                 if (!(bonus.IsDownloading))
                 {
+                    IsDownloading = true;
                     IsBusy = true;
                     audioFileService.DowloadAudioFile(
                         bonus.Bonus,
@@ -262,6 +266,17 @@ namespace ObnoLin.ViewModels
         {
             IsBusy = false;
             IsDownloading = false;
+            // Queued behind the progress reports, which run on the main thread, so the bar is
+            // reset after the last of them.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                var b = Product.Bonuses.Where(w => w.Bonus.BonusId == bonus.BonusId).FirstOrDefault();
+                if (b != null)
+                {
+                    b.IsDownloading = false;
+                    b.DownloadProgress = 0;
+                }
+            });
             if (error != null)
             {
                 // Status 0 shows the server body as is; 403 and 423 get fixed messages about the

@@ -156,7 +156,7 @@ namespace ObnoLin.ViewModels
             }
 
             UpdateHeaderImage();
-            BusyText = string.Empty;
+            BusyText = busyText;
             IsBusy = true;
             CanLoadMore = false;
             string cursor = string.Empty;

@@ -169,6 +169,7 @@ namespace ObnoLin.ViewModels
                         {
                             ArtistName = fileTag.FirstPerformer;
                             TrackName = fileTag.Title;
+                            TitleText = $"{TrackName} - {ArtistName}";
                             if (fileTag.Pictures.Length > 0)
                             {
                                 var albumArt = fileTag.Pictures[0];
@@ -190,8 +191,6 @@ namespace ObnoLin.ViewModels
                 {
                     ArtistName = media.Metadata.Artist;
                     TrackName = media.Metadata.Title;
-                    // TitleText is only set in this branch; files read through TagLib keep the
-                    // previous title text.
                     TitleText = $"{TrackName} - {ArtistName}";
                     byte[] img = null;
                     img = await DependencyService.Get<INativeBitmapToByteArray>().Convert(media.Metadata.AlbumArt);

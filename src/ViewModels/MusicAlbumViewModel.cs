@@ -35,6 +35,7 @@ namespace ObnoLin.ViewModels
                 imageTasks.Add(unsearched[i].UpdateImageSource());
             }
             List = new ObservableCollection<AlbumInfo>(unsearched);
+            RaisePropertyChanged("List");
             await Task.WhenAll(imageTasks);
             RaisePropertyChanged("List");
         }

@@ -13,8 +13,8 @@ namespace ObnoLin.ViewModels
         private IAudioFileService afsvc;
         private IAudioService asvc;
         private bool searchResultsVisible;
-        private List<AudioFileInfoViewModel> unfiltered;
-        private ObservableCollection<AudioFileInfoViewModel> tracks;
+        private List<AudioFileInfoViewModel> unfiltered = new List<AudioFileInfoViewModel>();
+        private ObservableCollection<AudioFileInfoViewModel> tracks = new ObservableCollection<AudioFileInfoViewModel>();
 
         public bool SearchResultsVisible
         {

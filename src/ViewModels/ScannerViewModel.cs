@@ -54,7 +54,7 @@ namespace ObnoLin.ViewModels
 
         public void ShowDialog(string message, Action action = null)
         {
-            Device.BeginInvokeOnMainThread(() => { ShowDialog(message, action); });
+            Device.BeginInvokeOnMainThread(() => { base.ShowDialog(message, action); });
         }
 
         /// <summary>

@@ -56,11 +56,14 @@ namespace Phone
 
         public override SynchronizationContext CreateCopy() => this;
 
-        /// <summary>Runs what is queued now and what that queues in turn; true when anything ran.</summary>
+        /// <summary>
+        /// Runs what is queued now and what that queues in turn, up to a bound, so that a loop of
+        /// posts cannot hold the phone; true when anything ran.
+        /// </summary>
         public bool RunPending()
         {
             var ran = false;
-            while (queue.TryDequeue(out var action))
+            for (var budget = 10000; budget > 0 && queue.TryDequeue(out var action); budget--)
             {
                 ran = true;
                 try

@@ -25,6 +25,9 @@ namespace ObnoLin.Tests
                 Assert.Equal("KAL-1001", Xamarin.Forms.Application.Current.Properties["LastValidSerial"]);
                 run.Scan("qr/KAL-1001");
                 run.See("Du hast die Rückseite bereits gescannt und kannst jetzt Türchen scannen.");
+                run.Do("tap OK");
+                App.ViewModelLocator.ScannerViewModel.ShowDialog("Hinweis vom Scanner");
+                run.See("Hinweis vom Scanner");
             }
         }
 
@@ -87,6 +90,12 @@ namespace ObnoLin.Tests
                 Assert.Contains("Schneeflockenwalzer", run.Screen);
                 run.Do("tap ico_x");
                 run.See("(camera)");
+                run.Scan("item/T01");
+                run.See("Türchen 1: Winterhits");
+                var handlers = (System.Delegate)typeof(Plugin.MediaManager.MediaManager)
+                    .GetField("MediaFileChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .GetValue(Plugin.MediaManager.CrossMediaManager.Current);
+                Assert.Single(handlers.GetInvocationList(), h => h.Target is ViewModels.AudioBonusViewModel);
             }
         }
 

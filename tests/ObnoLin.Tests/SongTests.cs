@@ -1,5 +1,19 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using GalaSoft.MvvmLight.Ioc;
+using ObnoLin.Models;
+using ObnoLin.Services.ApiService;
+using ObnoLin.Services.AudioFileService;
+using ObnoLin.Services.AudioService;
+using ObnoLin.Services.SettingsService;
+using ObnoLin.Services.WebService;
+using ObnoLin.ViewModels;
+using ObnoLin.Views;
 using Plugin.MediaManager;
 using Plugin.MediaManager.Abstractions.Enums;
 using Xunit;
@@ -80,6 +94,54 @@ namespace ObnoLin.Tests
                 run.Do("back");
                 run.See("MEINE TITEL");
                 Assert.DoesNotContain("(dim)", run.Line("] MUSIK"));
+            }
+        }
+
+        /// <summary>Grants every download, whose transfer then breaks off after a first progress report.</summary>
+        class BrokenDownloads : IWebService, IDownloadWithProgress
+        {
+            public int Started;
+            public event ProgressChangedHandler ProgressChanged;
+            public event Services.WebService.DownloadCompletedHandler DownloadCompleted;
+            public event System.Action DownloadFailed;
+
+            public Task<HttpResponse> GetAsync(string url, Dictionary<string, string> headers = null, CancellationToken? ct = null) =>
+                Task.FromResult(new HttpResponse(HttpStatusCode.OK, true, "{\"bonusesLeft\":1,\"downloadsLeft\":3,\"downloadUrl\":\"" + url + "\"}"));
+
+            public Task<HttpResponse> PostAsync(string url, HttpContent postContent, Dictionary<string, string> headers = null, CancellationToken? ct = null) => GetAsync(url);
+
+            public IDownloadWithProgress CreateFileDownloadTask(string url, string filePath) => this;
+
+            public async Task StartDownload()
+            {
+                Started++;
+                ProgressChanged?.Invoke(1000, 400, 40);
+                DownloadFailed?.Invoke();
+            }
+
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void A_download_that_breaks_off_is_reset_and_can_be_tried_again()
+        {
+            using (var run = AtDoor("T01"))
+            {
+                run.See("Türchen 1: Winterhits");
+                var web = new BrokenDownloads();
+                var api = new ApiService(web);
+                var songs = new AudioBonusViewModel(new AudioFileService(api, SimpleIoc.Default.GetInstance<ISettingsService>()), SimpleIoc.Default.GetInstance<IAudioService>(), api);
+                var load = songs.Load(App.ViewModelLocator.AudioBonusViewModel.Product.Product, new QRCode("KAL-1001", "4711"), new QRCode(AppRun.BaseUrl + "item/T01"));
+                Assert.True(run.Phone.RunUntil(() => load.IsCompleted, System.TimeSpan.FromSeconds(5)));
+                var song = songs.Product.Bonuses[0];
+
+                songs.DownloadBonus(song);
+                run.See("Beim herunterladen ist ein Fehler aufgetreten.");
+                Assert.False(song.IsDownloading);
+                Assert.Equal(0, song.DownloadProgress);
+
+                songs.DownloadBonus(song);
+                Assert.True(run.Phone.RunUntil(() => web.Started == 2, System.TimeSpan.FromSeconds(5)));
             }
         }
 

@@ -56,7 +56,7 @@ namespace ObnoLin.Services.AudioFileService
                         // files of the same album do not change it.
                         albumInfos.Add(new AlbumInfo {
                             Name = audioFile.Album,
-                            ImageUrl = string.IsNullOrEmpty(audioFile.ImageUrl) ? null : new Uri(audioFile.ImageUrl)
+                            ImageUrl = Uri.TryCreate(audioFile.ImageUrl, UriKind.Absolute, out var imageUrl) ? imageUrl : null
                         });
                     }
 
@@ -145,6 +145,9 @@ namespace ObnoLin.Services.AudioFileService
                     };
 
                     await dltask.StartDownload();
+                    // A failed download, or one of unknown size, never counts as done above.
+                    if (!done)
+                        dltask.Dispose();
                 }
                 else if (!dlError)
                     failedHandler?.Invoke(bonus, null);
@@ -182,7 +185,7 @@ namespace ObnoLin.Services.AudioFileService
                         albums.Add(fileInfo.Album);
                         albumInfos.Add(new AlbumInfo {
                             Name = fileInfo.Album,
-                            ImageUrl = string.IsNullOrEmpty(bonus.ImageUrl) ? null : new Uri(bonus.ImageUrl)
+                            ImageUrl = Uri.TryCreate(bonus.ImageUrl, UriKind.Absolute, out var imageUrl) ? imageUrl : null
                         });
                     }
 
@@ -231,8 +234,10 @@ namespace ObnoLin.Services.AudioFileService
                 }
             }
 
-            // On Android the image is fetched through IDownloadStream instead of letting
-            // ImageSource load the URI.
+            // Without an image URL there is no cover. On Android the image is fetched through
+            // IDownloadStream instead of letting ImageSource load the URI.
+            if (albumInfo.ImageUrl == null)
+                return null;
             if (Device.RuntimePlatform == Device.Android)
             {
                 var dl = await DependencyService.Get<IDownloadStream>().GetDownloadStream(albumInfo.ImageUrl.OriginalString);

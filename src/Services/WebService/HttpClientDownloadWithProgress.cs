@@ -39,7 +39,8 @@ namespace ObnoLin.Services.WebService
                 {
                     DownloadStream dlStream =
                         await DependencyService.Get<IDownloadStream>().GetDownloadStream(_downloadUrl);
-                    await DownloadFileFromDownloadStream(dlStream);
+                    using (dlStream.Stream)
+                        await DownloadFileFromDownloadStream(dlStream);
                 }
                 else
                 {

@@ -22,7 +22,7 @@ namespace ObnoLin.Services.WebService
         {
             if (string.IsNullOrEmpty(url)) return null;
 
-            var client = CreateClient(headers);
+            using var client = CreateClient(headers);
 
             HttpResponseMessage response;
             try
@@ -41,7 +41,7 @@ namespace ObnoLin.Services.WebService
         {
             if (string.IsNullOrEmpty(url)) return null;
 
-            var client = CreateClient(headers);
+            using var client = CreateClient(headers);
             // Posts time out after 10 seconds instead of the 30-second default set in
             // CreateClient.
             client.Timeout = TimeSpan.FromSeconds(10);
@@ -65,8 +65,8 @@ namespace ObnoLin.Services.WebService
         }
 
         /// <summary>
-        /// Creates a new client per request, so headers never carry over between calls. Adding a
-        /// duplicate or invalid header name throws here.
+        /// Creates a new client per request, disposed when the request is done, so headers never
+        /// carry over between calls. Adding a duplicate or invalid header name throws here.
         /// </summary>
         private HttpClient CreateClient(Dictionary<string, string> headers)
         {
