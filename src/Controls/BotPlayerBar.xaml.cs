@@ -39,10 +39,7 @@ namespace ObnoLin.Controls
 
         ~BotPlayerBar()
         {
-            CrossMediaManager.Current.StatusChanged -= Media_StatusChanged;
-            CrossMediaManager.Current.MediaFileChanged -= Media_MediaFileChanged;
-            CrossMediaManager.Current.PlayingChanged -= Media_PlayingChanged;
-            CrossMediaManager.Current.MediaQueue.QueueMediaChanged -= MediaQueue_QueueMediaChanged;
+            Detach();
         }
 
         /// <summary>
