@@ -1,27 +1,31 @@
+using ObnoLin.Common;
+using ObnoLin.DependencyInterfaces;
 using ObnoLin.Models;
+using ObnoLin.Services.SettingsService;
 using ObnoLin.Services.WebService;
-using System.Net;
+using Newtonsoft.Json;
+using System;
+using System.Threading.Tasks;
 
 namespace ObnoLin.Services.ApiService
 {
     /// <summary>
-    /// StatusCode is 0 when the failure came from the API content rather than from HTTP.
+    /// Every call takes a serial number and code pair, except SearchBonuses.
     /// </summary>
-    public class DownloadError
+    public interface IApiService
     {
-        public HttpStatusCode StatusCode;
-        public string Body;
-    }
-
-    /// <summary>
-    /// Either Download is set, or ErrorMessage explains why it is not.
-    /// </summary>
-    public class DownloadAudioFileResult
-    {
-        public IDownloadWithProgress Download { get; set; }
-        public string FileName { get; set; }
-        public int BonusesLeft { get; set; }
-        public int DownloadsLeft { get; set; }
-        public string ErrorMessage { get; set; }
+        Task<Product> RegisterCode(string serialNumber, string code, string itemCode);
+        /// <summary>
+        /// errorAction receives download failures as a DownloadError, separately from the returned
+        /// value.
+        /// </summary>
+        Task<BonusDownload> GetBonusDownload(string serialNumber, string code, string bonusId, string itemCode, Action<DownloadError> errorAction = null);
+        Task<DownloadAudioFileResult> DownloadAudioFile(string serialNumber, string code, string bonusId, string itemCode, Action<DownloadError> errorAction = null);
+        Task<bool> SendComplete(string serialNumber, string code, string orderCode, bool success, string itemCode);
+        /// <summary>
+        /// The pair holds the validity result in Item1 and an accompanying string in Item2.
+        /// </summary>
+        Task<Tuple<bool, string>> Validate(string serialNumber, string code);
+        Task<SearchResult> SearchBonuses(string search);
     }
 }
