@@ -13,7 +13,7 @@ namespace ObnoLin.Controls
     public partial class BotNavBar : ContentView
     {
 
-        IAudioFileService asvc;
+        IAudioFileService audioFileService;
 
         List<AppBarButton> buttonsInBar = new List<AppBarButton>();
 
@@ -34,7 +34,7 @@ namespace ObnoLin.Controls
                 }
             }
 
-            asvc = SimpleIoc.Default.GetInstance<IAudioFileService>();
+            audioFileService = SimpleIoc.Default.GetInstance<IAudioFileService>();
 
             UpdateTabs();
             
@@ -46,13 +46,13 @@ namespace ObnoLin.Controls
             // on the main thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (asvc.IsMusicAvailable())
+                if (audioFileService.IsMusicAvailable())
                 {
                     firstColumn.Width = new GridLength(1, GridUnitType.Star);
                     firstButton.IsVisible = true;
                     // Once music is available the handler unsubscribes, so the tab never hides
                     // again after appearing.
-                    asvc.FilesChanged -= UpdateTabs;
+                    audioFileService.FilesChanged -= UpdateTabs;
                 }
                 else
                 {
@@ -62,8 +62,8 @@ namespace ObnoLin.Controls
                     firstButton.IsVisible = false;
                     // Runs on every check that finds no music, so the handler is taken off before
                     // it is added again and stays subscribed once.
-                    asvc.FilesChanged -= UpdateTabs;
-                    asvc.FilesChanged += UpdateTabs;
+                    audioFileService.FilesChanged -= UpdateTabs;
+                    audioFileService.FilesChanged += UpdateTabs;
                 }
             });
         }
@@ -83,7 +83,7 @@ namespace ObnoLin.Controls
         async void Music_Clicked(object sender, EventArgs e)
         {
             // Guards against a tap on the music tab before files exist.
-            if (!asvc.IsMusicAvailable())
+            if (!audioFileService.IsMusicAvailable())
                 return;
             
             if (IsButtonActive(sender as AppBarButton)) return;

@@ -16,9 +16,9 @@ namespace ObnoLin.Controls
         {
             InitializeComponent();
 
-            var delete = new TapGestureRecognizer();
-            delete.Tapped += Tap_Tapped;
-            GestureRecognizers.Add(delete);
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += Tap_Tapped;
+            GestureRecognizers.Add(tap);
 
             // A missing or unreadable file leaves the labels and cover empty, but the dialog still
             // shows and closes.

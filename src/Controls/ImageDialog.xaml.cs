@@ -22,7 +22,7 @@ namespace ObnoLin.Controls
             // true.
             vm.IsBusy = true;
 
-            image.PropertyChanged += ImgTitle_PropertyChanged;
+            image.PropertyChanged += Image_PropertyChanged;
             image.Opacity = 0;
             image.Source = new UriImageSource()
             {
@@ -30,7 +30,7 @@ namespace ObnoLin.Controls
             };
         }
 
-        async void ImgTitle_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        async void Image_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Fires for every property change; act only once IsLoading turns false.
             if (e.PropertyName == "IsLoading" && !image.IsLoading)

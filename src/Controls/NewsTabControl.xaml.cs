@@ -21,7 +21,7 @@ namespace ObnoLin.Controls
 
         Color ActiveColor;
         Color InactiveColor;
-        Color SepartorColor;
+        Color SeparatorColor;
 
         INewsService newsService;
 
@@ -31,7 +31,7 @@ namespace ObnoLin.Controls
             newsService = SimpleIoc.Default.GetInstance<INewsService>();
             ActiveColor = (Color)App.Current.Resources["TextColorLight"];
             InactiveColor = (Color)App.Current.Resources["TextColorDark"];
-            SepartorColor = (Color)App.Current.Resources["DividerColor"];
+            SeparatorColor = (Color)App.Current.Resources["DividerColor"];
 
             // One recognizer is shared by all labels. The sender tells which label was tapped.
             genreTapped = new TapGestureRecognizer();
@@ -40,11 +40,11 @@ namespace ObnoLin.Controls
 
         private void GenreLabel_Tapped(object sender, EventArgs e)
         {
-            var tapEventArgs = sender as Label;
+            var tappedLabel = sender as Label;
 
-            if (tapEventArgs != null && genreMap.ContainsKey(tapEventArgs))
+            if (tappedLabel != null && genreMap.ContainsKey(tappedLabel))
             {
-                var genre = genreMap[tapEventArgs];
+                var genre = genreMap[tappedLabel];
 
                 // Tapping the tab that is already active raises no event.
                 if (genre == activeGenre)
@@ -156,7 +156,7 @@ namespace ObnoLin.Controls
         {
             var line = new BoxView
             {
-                Color = SepartorColor,
+                Color = SeparatorColor,
                 WidthRequest = 1,
                 HorizontalOptions = LayoutOptions.End
             };

@@ -15,7 +15,7 @@ namespace ObnoLin.Controls
                 false,
                 BindingMode.OneWay,
                 null,
-                IsPlaying_PropertyChanged);
+                Icon_PropertyChanged);
 
         public static readonly BindableProperty IsMaxiIconProperty
             = BindableProperty.Create(
@@ -25,7 +25,7 @@ namespace ObnoLin.Controls
                 false,
                 BindingMode.OneWay,
                 null,
-                IsPlaying_PropertyChanged);
+                Icon_PropertyChanged);
 
         ImageSource miniPlayImage;
         ImageSource miniPauseImage;
@@ -76,7 +76,7 @@ namespace ObnoLin.Controls
             set { SetValue(IsMaxiIconProperty, value); }
         }
 
-        static void IsPlaying_PropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        static void Icon_PropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             ((PlaybackButton)bindable).UpdateIcon();
         }

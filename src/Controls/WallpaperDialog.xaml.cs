@@ -27,7 +27,7 @@ namespace ObnoLin.Controls
             vm.IsBusy = true;
             // The handler must be attached before Source is set, or the IsLoading change from the
             // first load could be missed.
-            image.PropertyChanged += ImgTitle_PropertyChanged;
+            image.PropertyChanged += Image_PropertyChanged;
             image.Opacity = 0;
             // new Uri throws for a relative or malformed url, so the dialog cannot be built from
             // such a value.
@@ -38,7 +38,7 @@ namespace ObnoLin.Controls
         /// Reacts only when loading finishes: it clears busy, waits 500 ms, then fades the hidden
         /// image in over 250 ms.
         /// </summary>
-        async void ImgTitle_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        async void Image_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "IsLoading")
             {
@@ -77,8 +77,8 @@ namespace ObnoLin.Controls
                     {
                         var fileName = imageUrl.Substring(imageUrl.LastIndexOf('/') + 1);
                         //Read the contents of the downloaded file from the response 
-                        var contentStream = await response.Content.ReadAsByteArrayAsync();
-                        var resultSave = DependencyService.Get<IFileStreamService>().SavePicture(fileName, contentStream);
+                        var content = await response.Content.ReadAsByteArrayAsync();
+                        var resultSave = DependencyService.Get<IFileStreamService>().SavePicture(fileName, content);
                         // When the main page is not a NavPage the result message is skipped
                         // silently.
                         var navPage = Application.Current.MainPage as NavPage;

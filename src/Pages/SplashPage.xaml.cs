@@ -21,10 +21,10 @@ namespace ObnoLin.Pages
 		{
 			base.OnAppearing();
 
-			LoadStuff();
+			StartApp();
 		}
 
-		public async void LoadStuff()
+		public async void StartApp()
 		{
 			Application.Current.MainPage = new NavPage();
 

@@ -177,7 +177,7 @@ namespace ObnoLin.ViewModels
                 {
                     IsDownloading = true;
                     IsBusy = true;
-                    audioFileService.DowloadAudioFile(
+                    audioFileService.DownloadAudioFile(
                         bonus.Bonus,
                         serial, code, itemData,
                         DownloadProgressChanged,

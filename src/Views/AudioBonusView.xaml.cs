@@ -56,11 +56,11 @@ namespace ObnoLin.Views
 
 		public override void OnDisappearing()
 		{
-            var ave = SimpleIoc.Default.GetInstance<IAudioService>();
+            var audioService = SimpleIoc.Default.GetInstance<IAudioService>();
 		    // Only previews stop on leaving; other playback keeps running.
-		    if (ave.IsPreview)
+		    if (audioService.IsPreview)
 		    {
-		        ave.Stop();
+		        audioService.Stop();
             }
         }
 

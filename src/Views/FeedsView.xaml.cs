@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace ObnoLin.Views {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class FeedsView : NavContentView {
-		private const uint translateDuraion = 500;
+		private const uint translateDuration = 500;
 		private string genreParameter;
 
 		public FeedsView() {
@@ -71,9 +71,9 @@ namespace ObnoLin.Views {
 			backArrow.Opacity = 0;
 			backArrow.IsVisible = true;
 			newsDetail.FadeTo(1, 200);
-			newsDetail.TranslateTo(0, 0, translateDuraion, Easing.CubicOut);
-			mainNewsContainer.ScaleTo(0.6f, translateDuraion, Easing.CubicOut);
-			mainNewsContainer.FadeTo(0, translateDuraion);
+			newsDetail.TranslateTo(0, 0, translateDuration, Easing.CubicOut);
+			mainNewsContainer.ScaleTo(0.6f, translateDuration, Easing.CubicOut);
+			mainNewsContainer.FadeTo(0, translateDuration);
 			backArrow.FadeTo(1, 250, Easing.CubicOut);
 			// The detail layer covers the list in the same row, so it only takes taps while shown;
 			// hiding sets it back to transparent.
@@ -82,10 +82,10 @@ namespace ObnoLin.Views {
 
 		private async Task HideNewsDetail() {
 			await Task.WhenAll(
-				newsDetail.TranslateTo(newsDetailContainer.Bounds.Right, 0, translateDuraion, Easing.CubicOut),
+				newsDetail.TranslateTo(newsDetailContainer.Bounds.Right, 0, translateDuration, Easing.CubicOut),
 				backArrow.FadeTo(0, 100, Easing.CubicOut),
-				mainNewsContainer.ScaleTo(1, translateDuraion, Easing.CubicOut),
-				mainNewsContainer.FadeTo(1, translateDuraion));
+				mainNewsContainer.ScaleTo(1, translateDuration, Easing.CubicOut),
+				mainNewsContainer.FadeTo(1, translateDuration));
 			// Hidden only after every animation finishes, so the panel stays visible while sliding
 			// out.
 			backArrow.IsVisible = false;

@@ -34,20 +34,20 @@ namespace ObnoLin.Views
             // unchanged.
             if (param != null)
             {
-                Tuple<AudioFilter, string> pp;
-                if ((pp = param as Tuple<AudioFilter, string>) != null)
+                Tuple<AudioFilter, string> categoryParam;
+                if ((categoryParam = param as Tuple<AudioFilter, string>) != null)
                 {
-                    (BindingContext as MusicLibraryTrackViewModel).Load(pp.Item1, pp.Item2);
+                    (BindingContext as MusicLibraryTrackViewModel).Load(categoryParam.Item1, categoryParam.Item2);
                     backToCategory = true;
                     backToAlbum = false;
                     return;
                 }
-                Tuple<AudioFilter, string, Type> ppt;
+                Tuple<AudioFilter, string, Type> albumParam;
                 // The three-item tuple marks an album origin; its Type item is not read, and a
                 // two-item tuple never matches this cast.
-                if ((ppt = param as Tuple<AudioFilter, string, Type>) != null)
+                if ((albumParam = param as Tuple<AudioFilter, string, Type>) != null)
                 {
-                    (BindingContext as MusicLibraryTrackViewModel).Load(ppt.Item1, ppt.Item2);
+                    (BindingContext as MusicLibraryTrackViewModel).Load(albumParam.Item1, albumParam.Item2);
                     backToAlbum = true;
                     backToCategory = false;
                     return;

@@ -93,7 +93,7 @@ namespace ObnoLin.Services.AudioFileService
         /// async void: callers cannot await or catch; every outcome is reported only through the
         /// handler, failedHandler and completed callbacks.
         /// </summary>
-        public async void DowloadAudioFile(Bonus bonus, string serial, string code, string itemCode, BonusDownloadProgressHandler handler, DownloadFailedHandler failedHandler = null, DownloadCompletedHandler completed = null)
+        public async void DownloadAudioFile(Bonus bonus, string serial, string code, string itemCode, BonusDownloadProgressHandler handler, DownloadFailedHandler failedHandler = null, DownloadCompletedHandler completed = null)
         {
             await DependencyService.Get<IBackgroundService>().RunBackgroundSave(Task.Run(async () =>
             {
@@ -129,12 +129,12 @@ namespace ObnoLin.Services.AudioFileService
                     {
                         // Complete only when the size is known and reached, e.g. 5000 of 5000
                         // bytes; with an unknown size the download never counts as done here.
-                        bool download = totalFileSize <= totalBytesDownloaded && totalFileSize != null;
-                        handler(bonus, progressPercentage ?? 0, download);
+                        bool complete = totalFileSize <= totalBytesDownloaded && totalFileSize != null;
+                        handler(bonus, progressPercentage ?? 0, complete);
 
                         // done makes sure the task is disposed only once, even if more progress
                         // events arrive after completion.
-                        if (download && !done)
+                        if (complete && !done)
                         {
                             done = true;
                             dltask.Dispose();

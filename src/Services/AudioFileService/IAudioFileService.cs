@@ -45,7 +45,7 @@ namespace ObnoLin.Services.AudioFileService
         /// Returns immediately; results arrive only through the handlers, and failedhandler and
         /// completed may be null.
         /// </summary>
-        void DowloadAudioFile(Bonus bonus, string serial, string code, string itemCode, BonusDownloadProgressHandler progressHandler,
+        void DownloadAudioFile(Bonus bonus, string serial, string code, string itemCode, BonusDownloadProgressHandler progressHandler,
             DownloadFailedHandler failedhandler = null, DownloadCompletedHandler completed = null);
 
         Task<ImageSource> GetAlbumCover(AlbumInfo albumInfo);
