@@ -1,7 +1,10 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using System.Windows.Input;using ObnoLin.Utility;namespace ObnoLin.Controls
+using System.Windows.Input;
+using ObnoLin.Utility;
+
+namespace ObnoLin.Controls
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AppBarButton : ContentView

@@ -37,8 +37,7 @@ namespace ObnoLin.Controls
             {
                 vm.IsBusy = false;
                 await Task.Delay(500);
-                // 120 / 100 is integer division, so this fades to opacity 1 over 250 ms.
-                image.FadeTo(120 / 100, 250);
+                image.FadeTo(1, 250);
             }
         }
 

@@ -76,7 +76,6 @@ namespace ObnoLin.Controls
             grid.ColumnDefinitions.Clear();
 
             var genres = newsService.GetUnlockedGenres();
-            itemWidth = availableWidth;
             // Two tabs split the width evenly. Any other count gives each tab 40% of the width, so
             // three or more tabs overflow and scroll. For example, a width of 400 gives 160 per
             // tab.

@@ -57,11 +57,10 @@ namespace ObnoLin.ViewModels
         public async Task Load(Product product, QRCode backside, QRCode item)
         {
             ProductViewModel prod = new ProductViewModel(product, this);
-            var countBonuses = prod.Product.BonusCount;
 
             // Search is offered only while downloads remain; once BonusCount reaches BonusMaxCount
             // the product's bonus list is all there is to pick from.
-            if (countBonuses < prod.Product.BonusMaxCount)
+            if (prod.Product.BonusCount < prod.Product.BonusMaxCount)
             {
                 SearchVisible = true;
             }
@@ -351,10 +350,9 @@ namespace ObnoLin.ViewModels
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     await NavigationService.Current.SetView(new MusicLibraryView());
-                    object bar = NavigationService.Current.GetBottomAppBar();
-                    if (bar != null && bar is BotNavBar)
+                    if (NavigationService.Current.GetBottomAppBar() is BotNavBar bar)
                     {
-                        (bar as BotNavBar).SetActiveButton(0);
+                        bar.SetActiveButton(0);
                     }
 
                     var info = new AudioFileInfo { FileName = filename };

@@ -128,7 +128,7 @@ namespace ObnoLin.ViewModels
             // Whole minutes plus the seconds component. For example, 205 s gives 03:25. Max guards
             // against negative durations reported before loading.
             int minutes = (int)(Math.Max(0.0, duration.TotalMinutes));
-            int seconds = (int)(Math.Max(0, duration.Seconds));
+            int seconds = Math.Max(0, duration.Seconds);
             EndTime = string.Format("{0}:{1}", minutes.ToString("00"), seconds.ToString("00"));
             UpdateSeekBarPosition();
         }
@@ -136,7 +136,7 @@ namespace ObnoLin.ViewModels
         private void UpdateSeekBarPosition()
         {
             var position = CrossMediaManager.Current.Position;
-            int seconds = (int)(Math.Max(0, position.Seconds));
+            int seconds = Math.Max(0, position.Seconds);
             int minutes = (int)(Math.Max(0.0, position.TotalMinutes));
             CurrentTime = string.Format("{0}:{1}", minutes.ToString("00"), seconds.ToString("00"));
             SeekBarValue = (int)position.TotalMilliseconds;
@@ -192,8 +192,7 @@ namespace ObnoLin.ViewModels
                     ArtistName = media.Metadata.Artist;
                     TrackName = media.Metadata.Title;
                     TitleText = $"{TrackName} - {ArtistName}";
-                    byte[] img = null;
-                    img = await DependencyService.Get<INativeBitmapToByteArray>().Convert(media.Metadata.AlbumArt);
+                    var img = await DependencyService.Get<INativeBitmapToByteArray>().Convert(media.Metadata.AlbumArt);
                     if (img != null)
                     {
                         CoverImageSource = ImageSource.FromStream(() => { return new MemoryStream(img); });

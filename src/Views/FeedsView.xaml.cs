@@ -19,8 +19,8 @@ namespace ObnoLin.Views {
 		public override void OnAppearing(object param = null) {
 			// Reset on each appearance, so a genre passed earlier is not applied again.
 			genreParameter = null;
-			if (param is string) {
-				genreParameter = (string)param;
+			if (param is string genre) {
+				genreParameter = genre;
 			}
 		}
 
@@ -35,9 +35,8 @@ namespace ObnoLin.Views {
 				tabControl.SetActiveGenre("Pop");
 				await feedVM.Load();
 			}
-			object bottomBar = NavigationService.Current.GetBottomAppBar();
-			if (bottomBar != null && bottomBar is BotNavBar) {
-				(bottomBar as BotNavBar).SetActiveButton(1);
+			if (NavigationService.Current.GetBottomAppBar() is BotNavBar bottomBar) {
+				bottomBar.SetActiveButton(1);
 			}
 			feedVM.UpdateHeaderImage();
 		}

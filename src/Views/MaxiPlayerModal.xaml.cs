@@ -39,7 +39,7 @@ namespace ObnoLin.Views
 			// Unhook before setting so a position pushed from the view model does not fire
 			// ValueChanged and loop back into Seek.
 			seekBar.ValueChanged -= seekbar_ValueChanged;
-			seekBar.Value = (double) value;
+			seekBar.Value = value;
 			// Rehook so drags by the user seek again.
 			seekBar.ValueChanged += seekbar_ValueChanged;
 		}

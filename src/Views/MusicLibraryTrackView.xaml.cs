@@ -86,10 +86,9 @@ namespace ObnoLin.Views
 
         public override void DidAppear()
         {
-            var bar = NavigationService.Current.GetBottomAppBar();
-            if (bar != null && bar is Controls.BotNavBar)
+            if (NavigationService.Current.GetBottomAppBar() is BotNavBar bar)
             {
-                (bar as Controls.BotNavBar).SetActiveButton(0);
+                bar.SetActiveButton(0);
 
             }
         }

@@ -23,16 +23,11 @@ namespace ObnoLin.Views
         {
             // Runs on every appearance, not once in the constructor.
             App.ViewModelLocator.MusicLibraryTrackViewModel.Load();
-            Object appBar = NavigationService.Current.GetBottomAppBar();
-            if (appBar != null)
-            {
-                // Index 0 marks this screen active; a bottom bar of any other type is left
-                // unchanged.
-                if(appBar is BotNavBar)
-                { 
-                    (appBar as BotNavBar).SetActiveButton(0);
-                }
-
+            // Index 0 marks this screen active; a bottom bar of any other type is left
+            // unchanged.
+            if (NavigationService.Current.GetBottomAppBar() is BotNavBar appBar)
+            { 
+                appBar.SetActiveButton(0);
             }
            
         }

@@ -138,11 +138,9 @@ namespace ObnoLin.Views
 				lblHeader.Text = scanBacksideText;
 			}
 
-			var appbar = NavigationService.Current.GetBottomAppBar();
-
-			if(appbar != null && appbar is BotNavBar)
+			if(NavigationService.Current.GetBottomAppBar() is BotNavBar appbar)
 			{
-				(appbar as BotNavBar).SetActiveButton(2);
+				appbar.SetActiveButton(2);
 			}
 
 

@@ -97,7 +97,6 @@ namespace ObnoLin.Services.WebService
         private async Task ProcessContentStream(long? totalDownloadSize, Stream contentStream)
         {
             var totalBytesRead = 0L;
-            var readCount = 0L;
             var buffer = new byte[8192];
             var isMoreToRead = true;
 
@@ -116,7 +115,6 @@ namespace ObnoLin.Services.WebService
                     await fileStream.WriteAsync(buffer, 0, bytesRead);
 
                     totalBytesRead += bytesRead;
-                    readCount += 1;
 
                     TriggerProgressChanged(totalDownloadSize, totalBytesRead);
                 }
