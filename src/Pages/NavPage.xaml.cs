@@ -19,19 +19,19 @@ namespace ObnoLin.Pages
 
 		public View Content
 		{
-			get { return cp.Content; }
+			get { return contentPresenter.Content; }
 			set
 			{
-				cp.Content = value;
+				contentPresenter.Content = value;
 			}
 		}
 
 		public View BottomAppBar
 		{
-			get { return bb.Content; }
+			get { return bottomBarPresenter.Content; }
 			set
 			{
-				bb.Content = value;
+				bottomBarPresenter.Content = value;
 			}
 		}
 
