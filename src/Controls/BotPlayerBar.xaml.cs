@@ -120,7 +120,7 @@ namespace ObnoLin.Controls
 
             // On iOS the event progress is used as a 0–1 fraction; elsewhere it is divided by 100,
             // so 45 becomes 0.45.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
                 progressBar.Progress = e.Progress;
             else
                 progressBar.Progress = e.Progress * 0.01;
@@ -150,7 +150,7 @@ namespace ObnoLin.Controls
 	        }
 
 	        // Only on iOS is metadata extracted here when it is missing, before the title is read.
-	        if (!e.File.MetadataExtracted && Device.RuntimePlatform == "iOS")
+	        if (!e.File.MetadataExtracted && Device.RuntimePlatform == Device.iOS)
 		        e.File = await CrossMediaManager.Current.MediaExtractor.ExtractMediaInfo(e.File);
 
 	        var title = e.File?.Metadata?.Title;

@@ -31,7 +31,7 @@ namespace ObnoLin.Views.MusicLibrary {
 
     async void TrackList_ItemTapped(object sender, Xamarin.Forms.ItemTappedEventArgs e) {
       // Hard cast: the list must hold only AlbumInfo items, or this throws InvalidCastException.
-      var album = (Services.AudioFileService.AlbumInfo)e.Item;
+      var album = (AlbumInfo)e.Item;
       // deselect the item ourselves because the behavior is not working
       (sender as ListView).SelectedItem = null;
 
